@@ -395,7 +395,7 @@ namespace DllController
 		}
 
 		private void GetAllFUI(){
-			GetFUIs("\\Hard Disk\\Bradezo Int\\DATA\\UPLOADER");
+			GetFUIs("\\Hard Disk\\Bradezo int\\DATA\\uploader");
 		}
 
 		private void Exit_Click(object sender, System.EventArgs e)
@@ -536,6 +536,8 @@ namespace DllController
 
 			DataGridTableStyle dataGrindTableStyle = new DataGridTableStyle();
 			dataGrindTableStyle.MappingName = this.dataTable1.TableName;
+			dataGrindTableStyle.RowHeadersVisible = false;
+			this.dataGrid1.AlternatingBackColor = Color.Black;
 			this.dataGrid1.SelectionBackColor = Color.Black;
 			this.dataGrid1.SelectionForeColor = Color.White;
 			this.dataGrid1.TableStyles.Add(dataGrindTableStyle);

@@ -91,7 +91,7 @@ namespace IUploader_MFD
 			this.label1.Font = new System.Drawing.Font("MS UI Gothic", 9F, System.Drawing.FontStyle.Regular);
 			this.label1.Location = new System.Drawing.Point(12, 24);
 			this.label1.Name = "label1";
-			this.label1.Size = new System.Drawing.Size(144, 12);
+			this.label1.Size = new System.Drawing.Size(144, 13);
 			this.label1.Text = "Update file is not found.";
 			// 
 			// label2
@@ -99,7 +99,7 @@ namespace IUploader_MFD
 			this.label2.Font = new System.Drawing.Font("MS UI Gothic", 9F, System.Drawing.FontStyle.Regular);
 			this.label2.Location = new System.Drawing.Point(12, 53);
 			this.label2.Name = "label2";
-			this.label2.Size = new System.Drawing.Size(207, 12);
+			this.label2.Size = new System.Drawing.Size(207, 13);
 			// 
 			// timer1
 			// 

@@ -339,6 +339,8 @@ namespace IUploader_MFD
             // Create the TableStyle Pattern to be applied to the table defined from now on
             DataGridTableStyle dataGridTableStyle = new DataGridTableStyle();
             dataGridTableStyle.MappingName = dataTable1.TableName;
+            dataGridTableStyle.RowHeadersVisible = false;
+            dataGrid1.AlternatingBackColor = Color.Black;
 
             //Highlight color of the selected cell in the table
             dataGrid1.SelectionBackColor = Color.Black;
@@ -511,6 +513,7 @@ namespace IUploader_MFD
 
                 // Update table values
                 dataGrid1[UpdateRowIndex, ResultColumn] = UpdateResult == true ? RESULT_OK : RESULT_NG;
+                dataGrid1.Invalidate();
 
                 int leftTime;
                 int updateTime;
