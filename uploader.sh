@@ -26,12 +26,13 @@ test)
 	dotnet build tests/UploaderTests.csproj -o "$out" -nologo -v q
 	status=0
 	gui "${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" "$out/UploaderTests.dll" -xml "$out/TestResults.xml" || status=$?
-	sed -n 's/.* passed="\([0-9]*\)" failed="\([0-9]*\)" skipped="\([0-9]*\)".*/\1 passed, \2 failed, \3 skipped/p' "$out/TestResults.xml"
+	sed -n '/<assembly /s/.* passed="\([0-9]*\)" failed="\([0-9]*\)" skipped="\([0-9]*\)".*/\1 passed, \2 failed, \3 skipped/p' "$out/TestResults.xml"
 	exit $status
 	;;
 start|controller)
 	dotnet build 001_DllController -o "$out" -nologo -v q
 	dotnet build 002_IUploaderMFD -o "$out" -nologo -v q
+	rm -rf "$uploader"
 	mkdir -p "$uploader" /Windows
 	cp -r stubs/uploader/. "$out/DllController_MFD.exe" "$out/libNN3Dll.so" "$uploader/"
 	cp stubs/Shutdown_MFD.exe /Windows/Shutdown_MFD.exe
