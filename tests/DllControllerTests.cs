@@ -75,12 +75,10 @@ public class DllControllerTests
 		}
 	}
 
-	/// <summary>The launch flag's stream is left open by the program and written out when it is finalized.</summary>
+	/// <summary>The launch flag as the program leaves it, once the quit of its Application.Exit is eaten.</summary>
 	static byte[] LaunchFlag()
 	{
 		Device.PumpUntil(() => false, 1);
-		GC.Collect();
-		GC.WaitForPendingFinalizers();
 		return File.ReadAllBytes(Device.Uploader + "IsLaunch.bin");
 	}
 

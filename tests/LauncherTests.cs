@@ -55,7 +55,7 @@ public class LauncherTests
 				if (main != null)
 				{
 					main.Invoke(new MethodInvoker(main.Close));
-					Assert.True(Device.PumpUntil(() => Device.Open<Main>() == null, 10));
+					Assert.True(Device.PumpUntil(() => Device.Open<Main>() == null && entry.IsDisposed, 10));
 				}
 			}
 		}
@@ -115,6 +115,15 @@ public class LauncherTests
 			Assert.False(File.Exists(List));
 			Assert.Equal(new[] { "A", "D", "E" }, Column(main, "Product name"));
 			Assert.Equal("180", TimeLeft(main));
+			RunToEnd(main);
+		}
+		// A count above the records that the list holds keeps the records there are.
+		WriteList(new[] { "YES", "A", "120", Ok, "" });
+		File.WriteAllText(List, "2" + File.ReadAllText(List).Substring(1));
+		using (Main main = new Main())
+		{
+			Assert.False(File.Exists(List));
+			Assert.Equal(new[] { "A" }, Column(main, "Product name"));
 			RunToEnd(main);
 		}
 	}

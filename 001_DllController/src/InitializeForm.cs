@@ -33,6 +33,7 @@ namespace DllController
 			this.timer1.Enabled = true;
 
 			//----Set screen center
+			this.StartPosition = FormStartPosition.Manual;
 			int mdx, mdy;
 			mdx = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width  - this.Size.Width;
 			mdy = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height - this.Size.Height;

@@ -1074,6 +1074,7 @@ namespace DllController
 			}else{
 				bw.Write(0xFF);
 			}
+			bw.Close();
 			Application.Exit();
 		}
 

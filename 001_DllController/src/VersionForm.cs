@@ -34,6 +34,7 @@ namespace DllController
 			this.label2.Text = "Version " + assembly.Version.ToString();
 
 			//----Set screen center
+			this.StartPosition = FormStartPosition.Manual;
 			int mdx, mdy;
 			mdx = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width  - this.Size.Width;
 			mdy = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height - this.Size.Height;

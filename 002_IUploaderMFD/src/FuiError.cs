@@ -35,6 +35,7 @@ namespace IUploader_MFD
 			this.timer1.Enabled = true;
 
 			//----Set screen center
+			this.StartPosition = FormStartPosition.Manual;
 			int mdx, mdy;
 			mdx = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width  - this.Size.Width;
 			mdy = System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height - this.Size.Height;
@@ -49,9 +50,9 @@ namespace IUploader_MFD
 		private void timer1_Tick(object sender, System.EventArgs e)
 		{
 			this.label2.Text = "Next, it goes... Please wait " + end.ToString() + "sec.";
-			// The text is set before this check and end drops after it, so starting at 5 the form
-			// closes on the seventh tick, about 7 s after opening.
-			if(end < 0) 
+			// The text is set before this check and end drops after it, so starting at 5 the label
+			// counts 5 to 1 and the form closes on the fifth tick, about 5 s after opening.
+			if(end <= 1) 
 			{
 				this.timer1.Enabled = false;
 				this.Close();

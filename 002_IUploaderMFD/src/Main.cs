@@ -65,7 +65,7 @@ namespace IUploader_MFD
         /// the timer clears it after showing them. The worker does not start another updater while
         /// it is set.
         /// </summary>
-        private bool UpdateFixed;       // Update Fixed
+        private volatile bool UpdateFixed;       // Update Fixed
 
         //External Process invoke
         private System.Diagnostics.Process extProcess;
@@ -151,13 +151,14 @@ namespace IUploader_MFD
                 try
                 {
                     // Get the number of items to be affected
-                    count = int.Parse(file.ReadLine());
+                    count = int.Parse(file.ReadLine() ?? throw new EndOfStreamException());
 
                     // Each record is 13 lines in this fixed order. The first is parsed as a short
-                    // and discarded, but it must still be a number.
+                    // and discarded, but it must still be a number. A list that ends before its
+                    // count or inside a record keeps only the whole records before that.
                     for (int index = 0; index < count; index++)
                     {
-                        short dummy = short.Parse(file.ReadLine());
+                        short dummy = short.Parse(file.ReadLine() ?? throw new EndOfStreamException());
                         string update = file.ReadLine();
                         string pName = file.ReadLine();
                         string nickName = file.ReadLine();
@@ -169,7 +170,7 @@ namespace IUploader_MFD
                         string wait = file.ReadLine();
                         string path = file.ReadLine();
                         string argument = file.ReadLine();
-                        string uniqueID = file.ReadLine();
+                        string uniqueID = file.ReadLine() ?? throw new EndOfStreamException();
 
                         // Only the exact, case-sensitive "YES" is loaded; any other value drops
                         // the record.
@@ -212,13 +213,13 @@ namespace IUploader_MFD
             //Invoke execution file in the order from the table of updated items
             for (int i = 0; i < dataTable1.Rows.Count; i++)
             {
-                if (dataGrid1[i, UpdateColumn].ToString().Equals(UPDATE_YES))
+                if (_Cell(i, UpdateColumn).Equals(UPDATE_YES))
                 {
                     // Wait until the previous result has been shown
                     while (UpdateFixed) { };
 
-                    _program = dataGrid1[i, PathColumn].ToString();		//External program name
-                    _argument = dataGrid1[i, ArgColumn].ToString();		//External program arguments
+                    _program = _Cell(i, PathColumn);		//External program name
+                    _argument = _Cell(i, ArgColumn);		//External program arguments
 
                     // Returns only after the updater has exited or its launch failed, since
                     // ProcessWorker runs on this same thread.
@@ -244,7 +245,7 @@ namespace IUploader_MFD
                         int extratime;
                         try
                         {
-                            extratime = int.Parse(dataGrid1[i, WaitColumn].ToString()) * 1000;
+                            extratime = int.Parse(_Cell(i, WaitColumn)) * 1000;
                         }
                         catch
                         {
@@ -280,6 +281,14 @@ namespace IUploader_MFD
             _testFixed = false;
             _exitcode = -1;	//Specify the exit code to not be set as default state
             ProcessWorker();
+        }
+
+        /// <summary>
+        /// Reads a cell for the worker, under the lock that the timer holds while it writes a result.
+        /// </summary>
+        private string _Cell(int row, int column)
+        {
+            lock (dataTable1) return dataGrid1[row, column].ToString();
         }
 
         /// <summary>
@@ -512,7 +521,7 @@ namespace IUploader_MFD
                 EndMessage.Text = "Now preparing....................................";
 
                 // Update table values
-                dataGrid1[UpdateRowIndex, ResultColumn] = UpdateResult == true ? RESULT_OK : RESULT_NG;
+                lock (dataTable1) dataGrid1[UpdateRowIndex, ResultColumn] = UpdateResult == true ? RESULT_OK : RESULT_NG;
                 dataGrid1.Invalidate();
 
                 int leftTime;

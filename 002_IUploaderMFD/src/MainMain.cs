@@ -24,9 +24,10 @@ namespace IUploader_MFD
 			//
 			InitializeComponent();
 			
-			// Runs on its own thread so the constructor returns while the helper runs.
+			// Runs on its own thread, started once the form loads inside the message loop, so that
+			// the loop runs while the helper runs and an early Exit still ends it.
 			Thread	thread = new Thread( new ThreadStart(_ExeDllController) );
-			thread.Start();
+			this.Load += delegate { thread.Start(); };
 		}
 
 		private void _ExeDllController()
@@ -38,16 +39,18 @@ namespace IUploader_MFD
 			proc.Start();
 			// Wait so the helper has written the flag before it is read.
 			proc.WaitForExit();
+			proc.Close();
 
 			int		ret;
 			try
 			{
 				string filePath = @"\Hard Disk\Bradezo int\DATA\uploader\IsLaunch.bin";
-				FileStream fs = new FileStream( filePath, System.IO.FileMode.Open );
-				BinaryReader br = new BinaryReader(fs);
-				// Only a first byte of zero allows launch; any other value refuses it.
-				ret = br.ReadByte()==(byte)0?0:-1;
-				fs.Close();
+				using (FileStream fs = new FileStream( filePath, System.IO.FileMode.Open ))
+				{
+					BinaryReader br = new BinaryReader(fs);
+					// Only a first byte of zero allows launch; any other value refuses it.
+					ret = br.ReadByte()==(byte)0?0:-1;
+				}
 				// Deleted after closing, so each flag answers only one start.
 				File.Delete(filePath);
 			}
@@ -60,6 +63,7 @@ namespace IUploader_MFD
 			if ( ret == 0 )
 			{
 				_ExeLauncher();
+				Application.Exit();
 			}
 			else
 			{
