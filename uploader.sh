@@ -30,8 +30,8 @@ test)
 	exit $status
 	;;
 start|controller)
-	dotnet build 001_DllController -o "$out" -nologo -v q
-	dotnet build 002_IUploaderMFD -o "$out" -nologo -v q
+	dotnet build DllController -o "$out" -nologo -v q
+	dotnet build IUploader_MFD -o "$out" -nologo -v q
 	rm -rf "$uploader"
 	mkdir -p "$uploader" /Windows
 	cp -r stubs/uploader/. "$out/DllController_MFD.exe" "$out/libNN3Dll.so" "$uploader/"
