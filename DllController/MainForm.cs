@@ -22,7 +22,7 @@ namespace DllController
 		/// </summary>
 		private const byte SIZEOF_NAME   = 32;
 		private const byte SIZEOF_SOFT_VER  = 32;
-		private const string str_ProructName = "Product name";
+		private const string str_ProductName = "Product name";
 		private const string str_NickName    = "Nickname";
 		private const string str_CurrentProgNo = "Current prog#";
 		private const string str_UniqueID	   = "Unique ID";
@@ -426,7 +426,7 @@ namespace DllController
 			int timeLeft, waitTime;
 			string path;
 			string argument;
-			short shorItem;
+			short ownItem;
 
 			for(int i = 0; i < FuiList.Count; i++){
 				if(GetFui(i, ref product, ref fui)){
@@ -437,7 +437,7 @@ namespace DllController
 						path = fui.PathOwn;
 						argument = fui.ArgumentOwn;
 						this.OptionCheck(ref argument, false, ref product, ref fui);
-						shorItem = 1;
+						ownItem = 1;
 					}else{	// DirectかWiFi-HUB接続製品時。
 						// An ID whose first byte is 0 takes the direct time even when it is marked
 						// as relay.
@@ -452,34 +452,34 @@ namespace DllController
 						path = fui.PathOther;
 						argument = fui.ArgumentOther;
 						this.OptionCheck(ref argument, true, ref product, ref fui);
-						shorItem = 0;
+						ownItem = 0;
 					}
 					if(this._CheckUpdateOrNot(this.GetStringFromByte(product.PresentVersion), fui.Version) == true){
 						// For own products only the first matching "OS/Application" entry and the
 						// first "FPGA" entry are listed, and other comments are dropped. FuiList
 						// order from GetFUIs decides which entry comes first. Other products get a
 						// row for every matching entry that needs an update.
-						if(shorItem == 1){
+						if(ownItem == 1){
 							if(fui.Comment.CompareTo("OS/Application") == 0){
 								if(osfound == false){
 									// Values follow the DataTable column order from
-									// InitializeTable. shorItem lands in the Dummy column: 1 for
+									// InitializeTable. ownItem lands in the Dummy column: 1 for
 									// own products, 0 otherwise.
 									dataTable1.Rows.Add(new object[]{name, nickname, presentVer, uniqueID, fui.Comment, fui.Version,
-																		timeLeft, waitTime, path, argument, shorItem, UPDATE_YES, RESULT_NULL});
+																		timeLeft, waitTime, path, argument, ownItem, UPDATE_YES, RESULT_NULL});
 									osfound = true;
 								}
 							}else if(fui.Comment.CompareTo("FPGA") == 0){
 								if(fpgafound == false){
 									dataTable1.Rows.Add(new object[]{name, nickname, presentVer, uniqueID, fui.Comment, fui.Version,
-																		timeLeft, waitTime, path, argument, shorItem, UPDATE_YES, RESULT_NULL});
+																		timeLeft, waitTime, path, argument, ownItem, UPDATE_YES, RESULT_NULL});
 									fpgafound = true;
 								}
 
 							}
 						}else{
 							dataTable1.Rows.Add(new object[]{name, nickname, presentVer, uniqueID, fui.Comment, fui.Version,
-																timeLeft, waitTime, path, argument, shorItem, UPDATE_YES, RESULT_NULL});
+																timeLeft, waitTime, path, argument, ownItem, UPDATE_YES, RESULT_NULL});
 						}
 					}
 				}					
@@ -520,7 +520,7 @@ namespace DllController
 		{
 			this.dataSet1 = new DataSet();
 			dataTable1 = this.dataSet1.Tables.Add("Product List");
-			DataColumn dataColumnName = dataTable1.Columns.Add(str_ProructName);
+			DataColumn dataColumnName = dataTable1.Columns.Add(str_ProductName);
 			DataColumn dataColumnNickname = dataTable1.Columns.Add(str_NickName);
 			DataColumn dataColumnCurrentVer = dataTable1.Columns.Add(str_CurrentProgNo);
 			DataColumn dataColumnUniqueID = dataTable1.Columns.Add(str_UniqueID);
@@ -534,13 +534,13 @@ namespace DllController
 			DataColumn dataColumnUpdate = dataTable1.Columns.Add(str_Update);
 			DataColumn dataColumnResult = dataTable1.Columns.Add(str_Result);
 
-			DataGridTableStyle dataGrindTableStyle = new DataGridTableStyle();
-			dataGrindTableStyle.MappingName = this.dataTable1.TableName;
-			dataGrindTableStyle.RowHeadersVisible = false;
+			DataGridTableStyle dataGridTableStyle = new DataGridTableStyle();
+			dataGridTableStyle.MappingName = this.dataTable1.TableName;
+			dataGridTableStyle.RowHeadersVisible = false;
 			this.dataGrid1.AlternatingBackColor = Color.Black;
 			this.dataGrid1.SelectionBackColor = Color.Black;
 			this.dataGrid1.SelectionForeColor = Color.White;
-			this.dataGrid1.TableStyles.Add(dataGrindTableStyle);
+			this.dataGrid1.TableStyles.Add(dataGridTableStyle);
 
 			DataGridTextBoxColumnEx dataGridName = new DataGridTextBoxColumnEx();
 			DataGridTextBoxColumnEx dataGridNickname = new DataGridTextBoxColumnEx();
@@ -619,32 +619,32 @@ namespace DllController
 			// Nickname, Item, CurrentVer, ProgNoInSD, Result, Sec, Wait, Path, Argument, UniqueID.
 			// dataGrid1[row, col] and the *Column fields use these grid indices, and _MakeAppList
 			// writes values in this order. Reordering here changes both.
-			dataGrindTableStyle.GridColumnStyles.Add(dataGridDummy);
-			dataGrindTableStyle.GridColumnStyles.Add(dataGridUpDate);
-			dataGrindTableStyle.GridColumnStyles.Add(dataGridName);
-			dataGrindTableStyle.GridColumnStyles.Add(dataGridNickname);
-			dataGrindTableStyle.GridColumnStyles.Add(dataGridItem);
-			dataGrindTableStyle.GridColumnStyles.Add(dataGridCurrentVer);
-			dataGrindTableStyle.GridColumnStyles.Add(dataGridProgNoInSD);
-			dataGrindTableStyle.GridColumnStyles.Add(dataGridResult);
-			dataGrindTableStyle.GridColumnStyles.Add(dataGridSec);
-			dataGrindTableStyle.GridColumnStyles.Add(dataGridWait);
-			dataGrindTableStyle.GridColumnStyles.Add(dataGridPath);
-			dataGrindTableStyle.GridColumnStyles.Add(dataGridArgument);
-			dataGrindTableStyle.GridColumnStyles.Add(dataGridUniqueID);
+			dataGridTableStyle.GridColumnStyles.Add(dataGridDummy);
+			dataGridTableStyle.GridColumnStyles.Add(dataGridUpDate);
+			dataGridTableStyle.GridColumnStyles.Add(dataGridName);
+			dataGridTableStyle.GridColumnStyles.Add(dataGridNickname);
+			dataGridTableStyle.GridColumnStyles.Add(dataGridItem);
+			dataGridTableStyle.GridColumnStyles.Add(dataGridCurrentVer);
+			dataGridTableStyle.GridColumnStyles.Add(dataGridProgNoInSD);
+			dataGridTableStyle.GridColumnStyles.Add(dataGridResult);
+			dataGridTableStyle.GridColumnStyles.Add(dataGridSec);
+			dataGridTableStyle.GridColumnStyles.Add(dataGridWait);
+			dataGridTableStyle.GridColumnStyles.Add(dataGridPath);
+			dataGridTableStyle.GridColumnStyles.Add(dataGridArgument);
+			dataGridTableStyle.GridColumnStyles.Add(dataGridUniqueID);
 
 			this.dataGrid1.DataSource = this.dataSet1.Tables[this.dataTable1.TableName];
-			NameColumn = dataGrindTableStyle.GridColumnStyles.IndexOf(dataGridName);
-			NickNameColumn = dataGrindTableStyle.GridColumnStyles.IndexOf(dataGridNickname);
-			ItemColumn = dataGrindTableStyle.GridColumnStyles.IndexOf(dataGridItem);
-			TimeColumn = dataGrindTableStyle.GridColumnStyles.IndexOf(dataGridSec);
-			PathColumn = dataGrindTableStyle.GridColumnStyles.IndexOf(dataGridPath);
-			ArgColumn = dataGrindTableStyle.GridColumnStyles.IndexOf(dataGridArgument);
-			UpdateColumn = dataGrindTableStyle.GridColumnStyles.IndexOf(dataGridUpDate);
-			ResultColumn = dataGrindTableStyle.GridColumnStyles.IndexOf(dataGridResult);
-			UniqueIDColumn = dataGrindTableStyle.GridColumnStyles.IndexOf(dataGridUniqueID);
-			WaitColumn = dataGrindTableStyle.GridColumnStyles.IndexOf(dataGridWait);
-			DummyColumn = dataGrindTableStyle.GridColumnStyles.IndexOf(dataGridDummy);
+			NameColumn = dataGridTableStyle.GridColumnStyles.IndexOf(dataGridName);
+			NickNameColumn = dataGridTableStyle.GridColumnStyles.IndexOf(dataGridNickname);
+			ItemColumn = dataGridTableStyle.GridColumnStyles.IndexOf(dataGridItem);
+			TimeColumn = dataGridTableStyle.GridColumnStyles.IndexOf(dataGridSec);
+			PathColumn = dataGridTableStyle.GridColumnStyles.IndexOf(dataGridPath);
+			ArgColumn = dataGridTableStyle.GridColumnStyles.IndexOf(dataGridArgument);
+			UpdateColumn = dataGridTableStyle.GridColumnStyles.IndexOf(dataGridUpDate);
+			ResultColumn = dataGridTableStyle.GridColumnStyles.IndexOf(dataGridResult);
+			UniqueIDColumn = dataGridTableStyle.GridColumnStyles.IndexOf(dataGridUniqueID);
+			WaitColumn = dataGridTableStyle.GridColumnStyles.IndexOf(dataGridWait);
+			DummyColumn = dataGridTableStyle.GridColumnStyles.IndexOf(dataGridDummy);
 
 			this.initTable = true;
 		}

@@ -28,7 +28,7 @@ namespace IUploader_MFD
         private const string RESULT_NULL = "";
 
         // String constants to be used for Table's Column name
-        private const string str_ProructName = "Product name";
+        private const string str_ProductName = "Product name";
         private const string str_NickName = "Nickname";
         private const string str_CurrentProgNo = "Current prog#";
         private const string str_UniqueID = "Unique ID";
@@ -91,8 +91,8 @@ namespace IUploader_MFD
         private int UniqueIDColumn;
         private int WaitColumn;
 
-        // Counter on lamp
-        private int BrinkCounter;
+        // Counter for the blinking message
+        private int BlinkCounter;
 
         /// <summary>
         /// 必要なデザイナ変数です。
@@ -332,12 +332,12 @@ namespace IUploader_MFD
             dataTable1 = this.dataSet1.Tables.Add("Product List");
 
             // Create column
-            DataColumn pNameCol = dataTable1.Columns.Add(str_ProructName);
+            DataColumn pNameCol = dataTable1.Columns.Add(str_ProductName);
             DataColumn nickCol = dataTable1.Columns.Add(str_NickName);
-            DataColumn progNoInSDCol = dataTable1.Columns.Add(str_CurrentProgNo);
+            DataColumn currentProgNoCol = dataTable1.Columns.Add(str_CurrentProgNo);
             DataColumn uniqueIDCol = dataTable1.Columns.Add(str_UniqueID);
             DataColumn itemCol = dataTable1.Columns.Add(str_ItemToBeUpdated);
-            DataColumn timeCol = dataTable1.Columns.Add(str_ProgNoInSD);
+            DataColumn progNoInSDCol = dataTable1.Columns.Add(str_ProgNoInSD);
             DataColumn timeSecCol = this.dataTable1.Columns.Add(str_Sec);
             DataColumn waitCol = this.dataTable1.Columns.Add(str_Wait);
             DataColumn pathCol = dataTable1.Columns.Add(str_Path);
@@ -360,10 +360,10 @@ namespace IUploader_MFD
             //TableStyle and table, and column generation
             DataGridTextBoxColumnEx pNameGridCol = new DataGridTextBoxColumnEx();
             DataGridTextBoxColumnEx nickGridCol = new DataGridTextBoxColumnEx();
-            DataGridTextBoxColumnEx progNoInSDGridCol = new DataGridTextBoxColumnEx();
+            DataGridTextBoxColumnEx currentProgNoGridCol = new DataGridTextBoxColumnEx();
             DataGridTextBoxColumnEx uniqueIDGridCol = new DataGridTextBoxColumnEx();
             DataGridTextBoxColumnEx itemGridCol = new DataGridTextBoxColumnEx();
-            DataGridTextBoxColumnEx timeGridCol = new DataGridTextBoxColumnEx();
+            DataGridTextBoxColumnEx progNoInSDGridCol = new DataGridTextBoxColumnEx();
             DataGridTextBoxColumnEx timeSecGridCol = new DataGridTextBoxColumnEx();
             DataGridTextBoxColumnEx waitGridCol = new DataGridTextBoxColumnEx();
             DataGridTextBoxColumnEx pathGridCol = new DataGridTextBoxColumnEx();
@@ -374,10 +374,10 @@ namespace IUploader_MFD
             // DataSetName specified to DataGridTableStyle
             pNameGridCol.MappingName = pNameCol.ColumnName;
             nickGridCol.MappingName = nickCol.ColumnName;
-            progNoInSDGridCol.MappingName = progNoInSDCol.ColumnName;
+            currentProgNoGridCol.MappingName = currentProgNoCol.ColumnName;
             uniqueIDGridCol.MappingName = uniqueIDCol.ColumnName;
             itemGridCol.MappingName = itemCol.ColumnName;
-            timeGridCol.MappingName = timeCol.ColumnName;
+            progNoInSDGridCol.MappingName = progNoInSDCol.ColumnName;
             timeSecGridCol.MappingName = timeSecCol.ColumnName;
             waitGridCol.MappingName = waitCol.ColumnName;
             pathGridCol.MappingName = pathCol.ColumnName;
@@ -388,10 +388,10 @@ namespace IUploader_MFD
             //Display header text of each DataGrids
             pNameGridCol.HeaderText = pNameCol.ColumnName;
             nickGridCol.HeaderText = nickCol.ColumnName;
-            progNoInSDGridCol.HeaderText = progNoInSDCol.ColumnName;
+            currentProgNoGridCol.HeaderText = currentProgNoCol.ColumnName;
             uniqueIDGridCol.HeaderText = uniqueIDCol.ColumnName;
             itemGridCol.HeaderText = itemCol.ColumnName;
-            timeGridCol.HeaderText = timeCol.ColumnName;
+            progNoInSDGridCol.HeaderText = progNoInSDCol.ColumnName;
             timeSecGridCol.HeaderText = timeSecCol.ColumnName;
             waitGridCol.HeaderText = waitCol.ColumnName;
             pathGridCol.HeaderText = pathCol.ColumnName;
@@ -405,10 +405,10 @@ namespace IUploader_MFD
             // Zero width hides these columns on screen, but their values are still read through
             // the grid indexer; the worker relies on this for Path, Argument and Wait.
             nickGridCol.Width = zeroLength;
-            progNoInSDGridCol.Width = 160;
+            currentProgNoGridCol.Width = 160;
             uniqueIDGridCol.Width = zeroLength;
             itemGridCol.Width = 110;
-            timeGridCol.Width = 160;
+            progNoInSDGridCol.Width = 160;
             timeSecGridCol.Width = zeroLength;
             waitGridCol.Width = zeroLength; 
             pathGridCol.Width = zeroLength;
@@ -419,10 +419,10 @@ namespace IUploader_MFD
             // The character string when Null is displayed using the DataGrid.
             pNameGridCol.NullText = RESULT_NULL;
             nickGridCol.NullText = RESULT_NULL;
-            progNoInSDGridCol.NullText = RESULT_NULL;
+            currentProgNoGridCol.NullText = RESULT_NULL;
             uniqueIDGridCol.NullText = RESULT_NULL;
             itemGridCol.NullText = RESULT_NULL;
-            timeGridCol.NullText = RESULT_NULL;
+            progNoInSDGridCol.NullText = RESULT_NULL;
             timeSecGridCol.NullText = RESULT_NULL;
             waitGridCol.NullText = RESULT_NULL;
             pathGridCol.NullText = RESULT_NULL;
@@ -435,8 +435,8 @@ namespace IUploader_MFD
             dataGridTableStyle.GridColumnStyles.Add(pNameGridCol);
             dataGridTableStyle.GridColumnStyles.Add(nickGridCol);
             dataGridTableStyle.GridColumnStyles.Add(itemGridCol);
+            dataGridTableStyle.GridColumnStyles.Add(currentProgNoGridCol);
             dataGridTableStyle.GridColumnStyles.Add(progNoInSDGridCol);
-            dataGridTableStyle.GridColumnStyles.Add(timeGridCol);
             dataGridTableStyle.GridColumnStyles.Add(resultGridCol);
             dataGridTableStyle.GridColumnStyles.Add(timeSecGridCol);
             dataGridTableStyle.GridColumnStyles.Add(waitGridCol);
@@ -451,7 +451,7 @@ namespace IUploader_MFD
             NameColumn = dataGridTableStyle.GridColumnStyles.IndexOf(pNameGridCol);
             NickNameColumn = dataGridTableStyle.GridColumnStyles.IndexOf(nickGridCol);
             ItemColumn = dataGridTableStyle.GridColumnStyles.IndexOf(itemGridCol);
-            // TimeColumn is the [sec] column; timeGridCol, despite its name, shows Prog# in SD.
+            // TimeColumn is the [sec] column.
             TimeColumn = dataGridTableStyle.GridColumnStyles.IndexOf(timeSecGridCol);
             PathColumn = dataGridTableStyle.GridColumnStyles.IndexOf(pathGridCol);
             ArgColumn = dataGridTableStyle.GridColumnStyles.IndexOf(argGridCol);
@@ -505,12 +505,12 @@ namespace IUploader_MFD
         private void watchTest_Tick(object sender, System.EventArgs e)
         {
             // Message switching process
-            if (++BrinkCounter > (500 / watchTest.Interval))
+            if (++BlinkCounter > (500 / watchTest.Interval))
             {
                 // With a 100 ms interval, 500 / 100 = 5, so the message flips on every sixth tick,
                 // about 0.6 s; an interval above 500 makes it flip every tick.
                 EndMessage.Visible = EndMessage.Visible == true ? false : true;
-                BrinkCounter = 0;
+                BlinkCounter = 0;
             }
 
             // Table is updated if there is updated
