@@ -454,7 +454,7 @@ namespace DllController
 						this.OptionCheck(ref argument, true, ref product, ref fui);
 						ownItem = 0;
 					}
-					if(this._CheckUpdateOrNot(this.GetStringFromByte(product.PresentVersion), fui.Version) == true){
+					if(this._CheckUpdateOrNot(this.GetStringFromByte(product.PresentVersion), fui.Version)){
 						// For own products only the first matching "OS/Application" entry and the
 						// first "FPGA" entry are listed, and other comments are dropped. FuiList
 						// order from GetFUIs decides which entry comes first. Other products get a
@@ -788,15 +788,15 @@ namespace DllController
 				for(int i = 0; i < strspl.Length; i++){
 					if(strspl[i].StartsWith("./") || strspl[i].StartsWith(".\\")){
 						if(i == 0){
-							contents.PathOther += dir.ToString() + "\\" + strspl[i].Substring(2);
+							contents.PathOther += dir + "\\" + strspl[i].Substring(2);
 						}else{
-							contents.ArgumentOther += '"' + dir.ToString() + "\\" + strspl[i].Substring(2) + '"' + " ";
+							contents.ArgumentOther += '"' + dir + "\\" + strspl[i].Substring(2) + '"' + " ";
 						}
 					}else if(strspl[i].StartsWith("../") || strspl[i].StartsWith("..\\")){
 						if(i == 0){
-							contents.PathOther += dir.ToString() + @"\..\" + strspl[i].Substring(3);
+							contents.PathOther += dir + @"\..\" + strspl[i].Substring(3);
 						}else{
-							contents.ArgumentOther += '"' + dir.ToString() + @"\..\" + strspl[i].Substring(3) + '"' + " ";
+							contents.ArgumentOther += '"' + dir + @"\..\" + strspl[i].Substring(3) + '"' + " ";
 						}
 					}else{
 						if(i == 0){
@@ -839,15 +839,15 @@ namespace DllController
 				for(int i = 0; i < strspl.Length; i++){
 					if(strspl[i].StartsWith("./") || strspl[i].StartsWith(".\\")){
 						if(i == 0){
-							contents.PathOwn += dir.ToString() + "\\" + strspl[i].Substring(2);
+							contents.PathOwn += dir + "\\" + strspl[i].Substring(2);
 						}else{
-							contents.ArgumentOwn += '"' + dir.ToString() + "\\" + strspl[i].Substring(2) + '"' + " ";
+							contents.ArgumentOwn += '"' + dir + "\\" + strspl[i].Substring(2) + '"' + " ";
 						}
 					}else if(strspl[i].StartsWith("../") || strspl[i].StartsWith("..\\")){
 						if(i == 0){
-							contents.PathOwn += dir.ToString() + @"\..\" + strspl[i].Substring(3);
+							contents.PathOwn += dir + @"\..\" + strspl[i].Substring(3);
 						}else{
-							contents.ArgumentOwn += '"' + dir.ToString() + "\\..\\" + strspl[i].Substring(3) + '"' + " ";
+							contents.ArgumentOwn += '"' + dir + "\\..\\" + strspl[i].Substring(3) + '"' + " ";
 						}
 					}else{
 						if(i == 0){
@@ -915,7 +915,7 @@ namespace DllController
 			// Matching files in a directory are loaded before any of its subdirectories.
 			// Subdirectories are searched recursively in Array.Sort's default string order. That
 			// order sets the FuiList order, and so decides which entry EntryProduct takes first.
-			string[] files = Directory.GetFiles(@dir, "*ce.fui");
+			string[] files = Directory.GetFiles(dir, "*ce.fui");
 			foreach(string filenamefile in files){
 				FUI_CONTENTS fc = new FUI_CONTENTS();
 				if(this.ReadFUI(filenamefile, dir, ref fc)){
@@ -925,7 +925,7 @@ namespace DllController
 
 			{	/// サブディレクトリ取得
 				int i = 0;
-				string[] dirs = Directory.GetDirectories(@dir);
+				string[] dirs = Directory.GetDirectories(dir);
 				foreach(string dirnamefile in dirs){
 					i++;
 				}
@@ -1014,7 +1014,7 @@ namespace DllController
 				if(!(signstart && newVerBinary[i] == (byte)'*')){	// 始まりかつ、アスタリスクならだめ
 					newVerBinaryZ[k++] = newVerBinary[i];
 				}
-				signstart = (newVerBinary[i])==(byte)'*' ? true:false;
+				signstart = newVerBinary[i] == (byte)'*';
 			}
 			int j = 0;
 			byte spchr = 0;

@@ -232,7 +232,7 @@ namespace IUploader_MFD
                     this.UpdateRowIndex = i;							// Updated item
                     // Exit code 0 is OK; any other code, including the -1 left when the launch
                     // failed, is NG.
-                    this.UpdateResult = _exitcode == 0 ? true : false;	// Result of the update
+                    this.UpdateResult = _exitcode == 0;	// Result of the update
                     this.UpdateFixed = true;							// Setting that is completed to update once
 
                     // The extra confirmation time
@@ -444,7 +444,7 @@ namespace IUploader_MFD
             dataGridTableStyle.GridColumnStyles.Add(argGridCol);
             dataGridTableStyle.GridColumnStyles.Add(uniqueIDGridCol);
 
-            dataGrid1.DataSource = this.dataSet1.Tables[dataTable1.TableName]; ;
+            dataGrid1.DataSource = this.dataSet1.Tables[dataTable1.TableName];
 
             // dataGrid1[row, col] counts columns in GridColumnStyles order, not DataTable order:
             // Update 0, Result 6, [sec] 7, Wait 8, Path 9, Argument 10.
@@ -509,7 +509,7 @@ namespace IUploader_MFD
             {
                 // With a 100 ms interval, 500 / 100 = 5, so the message flips on every sixth tick,
                 // about 0.6 s; an interval above 500 makes it flip every tick.
-                EndMessage.Visible = EndMessage.Visible == true ? false : true;
+                EndMessage.Visible = !EndMessage.Visible;
                 BlinkCounter = 0;
             }
 
@@ -521,7 +521,7 @@ namespace IUploader_MFD
                 EndMessage.Text = "Now preparing....................................";
 
                 // Update table values
-                lock (dataTable1) dataGrid1[UpdateRowIndex, ResultColumn] = UpdateResult == true ? RESULT_OK : RESULT_NG;
+                lock (dataTable1) dataGrid1[UpdateRowIndex, ResultColumn] = UpdateResult ? RESULT_OK : RESULT_NG;
                 dataGrid1.Invalidate();
 
                 int leftTime;
@@ -565,7 +565,6 @@ namespace IUploader_MFD
                 progressBar1.Visible = false;
                 label1.Visible = false;
                 label2.Visible = false;
-                TimeLeft.Visible = false;
                 EndMessage.Visible = false;
                 pnlReboot.Visible = true;
 

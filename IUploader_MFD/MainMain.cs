@@ -49,7 +49,7 @@ namespace IUploader_MFD
 				{
 					BinaryReader br = new BinaryReader(fs);
 					// Only a first byte of zero allows launch; any other value refuses it.
-					ret = br.ReadByte()==(byte)0?0:-1;
+					ret = br.ReadByte() == 0 ? 0 : -1;
 				}
 				// Deleted after closing, so each flag answers only one start.
 				File.Delete(filePath);
