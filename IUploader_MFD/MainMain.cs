@@ -63,12 +63,8 @@ namespace IUploader_MFD
 			if ( ret == 0 )
 			{
 				_ExeLauncher();
-				Application.Exit();
 			}
-			else
-			{
-				Application.Exit();
-			}
+			Application.Exit();
 		}
 
 		private void _ExeLauncher()
